@@ -31,12 +31,12 @@ public partial class Level
         level.ai.moveSpeed = 3f;
 
         GameObject collectible = new GameObject("Collectible");
-        collectible.transform.position = new Vector3(1, 1, -1);
+        collectible.transform.position = new Vector3(0, 1, -1);
         Box(collectible, Vector3.zero, new Vector3(0.5f, 0.5f, 0.5f)).isTrigger = true;
         level.collectible = collectible.AddComponent<Collectible>();
 
         GameObject pivot = new GameObject("Camera Pivot");
-        pivot.transform.position = new Vector3(1.5f, 0, 1);
+        pivot.transform.position = new Vector3(0.5f, 0, -0.5f);
         GameObject camera = new GameObject("Main Camera") { tag = "MainCamera" };
         camera.transform.rotation = Quaternion.Euler(35.264f, 45f, 0f);
         level.camera = camera.AddComponent<Camera>();
@@ -46,7 +46,7 @@ public partial class Level
         level.cameraTransition.pivot = pivot.transform;
 
         GameObject finish = new GameObject("Finish Point");
-        finish.transform.position = new Vector3(4, 2.05f, 0);
+        finish.transform.position = new Vector3(1, 2.05f, -3);
         Block final = level.blocks["F"];
         Box(final.gameObject, Vector3.up, new Vector3(1, 1, 1)).isTrigger = true;
         final.gameObject.AddComponent<FinalBlockDetector>().finishPoint = finish.transform;
@@ -67,11 +67,12 @@ public partial class Level
         return level;
     }
 
-    // Ground at height 0 with a step down to D; U and the final block F a step up from B2; Z is joined to nothing.
+    // Ground at height 0 with a step down to D; U, a step up that shows beside B2 only in the view, leads to the
+    // final block F; Z is joined to nothing.
     void Blocks()
     {
-        foreach (var (name, x, y, z) in new[] { ("S", 0, 0, 0), ("B1", 1, 0, 0), ("B2", 2, 0, 0), ("C", 1, 0, -1), ("X", 0, 0, 1),
-            ("A", 0, 0, 2), ("D", -1, -1, 0), ("U", 3, 1, 0), ("F", 4, 1, 0), ("Z", -1, 0, 2) })
+        foreach (var (name, x, y, z) in new[] { ("S", 0, 0, 0), ("B1", 1, 0, 0), ("B2", 2, 0, 0), ("C", 0, 0, -1), ("X", 0, 0, 1),
+            ("A", 0, 0, 2), ("D", -1, -1, 0), ("U", 1, 1, -2), ("F", 1, 1, -3), ("Z", -1, 0, 2) })
         {
             GameObject block = new GameObject(name);
             block.transform.position = new Vector3(x, y, z);
@@ -79,10 +80,10 @@ public partial class Level
             block.AddComponent<Renderer>();
             blocks[name] = block.AddComponent<Block>();
         }
-        Join("S", "B1", "X", "D");
-        Join("B1", "S", "B2", "C");
+        Join("S", "B1", "X", "D", "C");
+        Join("B1", "S", "B2");
         Join("B2", "B1", "U");
-        Join("C", "B1");
+        Join("C", "S");
         Join("X", "S", "A");
         Join("A", "X");
         Join("D", "S");

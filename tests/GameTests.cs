@@ -161,9 +161,10 @@ public class GameTests
     {
         level.Command("wait 20");
         float before = Fuel;
+        int points = level.collectible.points;
         Click("C");
         Assert.Equal("C", PlayerBlock);
-        Assert.Equal(4 + 4 + level.collectible.points, Score);
+        Assert.Equal(1 + points, Score);
         Assert.Equal(before + 20f - 61 * 2f / 60f, Fuel, 0.1f);
         Assert.True(level.collectible == null);
     }
