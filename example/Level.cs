@@ -12,7 +12,6 @@ public partial class Level
     public Camera camera;
     public CameraOrbit cameraOrbit;
     public CameraTransition cameraTransition;
-    public InputHandler inputHandler;
     public ScoreManager scoreManager;
     public FuelManager fuelManager;
     public GameObject gameOverCanvas;
@@ -52,7 +51,7 @@ public partial class Level
         final.gameObject.AddComponent<FinalBlockDetector>().finishPoint = finish.transform;
 
         GameObject game = new GameObject("Game");
-        level.inputHandler = game.AddComponent<InputHandler>();
+        game.AddComponent<InputHandler>();
         game.AddComponent<MovementManager>();
         level.scoreManager = game.AddComponent<ScoreManager>();
         level.scoreManager.scoreText = new GameObject("Score Text").AddComponent<TextMeshProUGUI>();

@@ -90,7 +90,7 @@ namespace UnityEngine
         public Vector3 position;
         public Quaternion rotation = Quaternion.identity;
 
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value.x, value.y, value.z); }
+        public Vector3 eulerAngles => rotation.eulerAngles;
         public Vector3 forward => rotation * new Vector3(0, 0, 1);
         public Vector3 right => rotation * new Vector3(1, 0, 0);
         public Vector3 up => rotation * new Vector3(0, 1, 0);

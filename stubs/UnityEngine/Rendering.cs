@@ -57,12 +57,10 @@ namespace UnityEngine
         public Vector3 GetPosition(int index) => positions[index];
     }
 
+    // Nothing is animated in the stand-in.
     public class Animator : Behaviour
     {
-        private readonly Dictionary<string, int> integers = new Dictionary<string, int>();
-
-        public void SetInteger(string name, int value) => integers[name] = value;
-        public int GetInteger(string name) => integers.TryGetValue(name, out int value) ? value : 0;
+        public void SetInteger(string name, int value) { }
     }
 
     public class Camera : Behaviour
