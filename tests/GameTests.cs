@@ -16,7 +16,11 @@ public class GameTests
 
     private void Click(string block) => level.Command("click " + Pixel(level.Top(block)));
 
-    private string Pixel(Vector3 world) => level.At(world).x + " " + level.At(world).y;
+    private string Pixel(Vector3 world)
+    {
+        Vector3 pixel = level.At(world);
+        return pixel.x + " " + pixel.y;
+    }
 
     private string PlayerBlock => Level.BlockUnder(level.player);
     private int Score => level.scoreManager.score;
