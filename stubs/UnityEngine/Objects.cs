@@ -80,7 +80,7 @@ namespace UnityEngine
 
         public T GetComponent<T>() where T : class => gameObject.GetComponent<T>();
 
-        public T GetComponentInChildren<T>() where T : class => gameObject.GetComponent<T>();
+        public T GetComponentInChildren<T>() where T : class => gameObject.GetComponentInChildren<T>();
 
         public bool CompareTag(string tag) => gameObject.tag == tag;
     }
@@ -91,9 +91,9 @@ namespace UnityEngine
         public Quaternion rotation = Quaternion.identity;
 
         public Vector3 eulerAngles => rotation.eulerAngles;
-        public Vector3 forward => rotation * new Vector3(0, 0, 1);
-        public Vector3 right => rotation * new Vector3(1, 0, 0);
-        public Vector3 up => rotation * new Vector3(0, 1, 0);
+        public Vector3 forward => rotation * Vector3.forward;
+        public Vector3 right => rotation * Vector3.right;
+        public Vector3 up => rotation * Vector3.up;
     }
 
     public class Behaviour : Component
