@@ -81,7 +81,7 @@ public partial class Level
         {
             case "aiinfo": aiInfo.StartGame(); return true;
             case "combineinfo": combineInfo.StartGame(); return true;
-            case "rise": cameraTransition.JustRiseCamera(); return true;
+            case "rise": cameraTransition.StartCoroutine(cameraTransition.JustRiseCamera()); return true;
             case "stop": player.StopAllMovements(); ai.StopAllMovements(); return true;
             case "lines": player.RemoveAllLineRenderers(); return true;
         }

@@ -338,6 +338,7 @@ public class AICharacterController : MonoBehaviour
             {
                 // Восстанавливаем путь от конечного блока к начальному
                 List<Block> path = new List<Block>();
+                cameFrom[endBlock] = cameFrom.ContainsKey(current) ? cameFrom[current] : startBlock;
                 Block blockTemp = endBlock;
                 while (blockTemp != startBlock)
                 {
@@ -410,7 +411,7 @@ public class AICharacterController : MonoBehaviour
             // Перемещаемся к каждой контрольной точке
             foreach (Vector3 waypoint in waypoints)
             {
-                yield return StartCoroutine(MoveToPositionCoroutine(currentPos, waypoint, isFinalMovement: false));
+                yield return MoveToPositionCoroutine(currentPos, waypoint, isFinalMovement: false);
                 currentPos = waypoint;
 
                 nextBlock.isCollected = true;
@@ -546,7 +547,6 @@ public class AICharacterController : MonoBehaviour
         }
         else
         {
-            isAutoMoving = false;
             anim.SetInteger("AnimationPar", 0);
         }
     }
@@ -680,6 +680,7 @@ public class AICharacterController : MonoBehaviour
             {
                 // Восстанавливаем путь от конечного блока к начальному
                 List<Block> path = new List<Block>();
+                cameFrom[endBlock] = cameFrom.ContainsKey(current) ? cameFrom[current] : startBlock;
                 Block blockTemp = endBlock;
                 while (blockTemp != startBlock)
                 {
@@ -790,7 +791,7 @@ public class AICharacterController : MonoBehaviour
             // Перемещаемся к каждой контрольной точке
             foreach (Vector3 waypoint in waypoints)
             {
-                yield return StartCoroutine(MoveToPositionCoroutine(currentPos, waypoint, isFinalMovement: false));
+                yield return MoveToPositionCoroutine(currentPos, waypoint, isFinalMovement: false);
                 currentPos = waypoint;
 
                 nextBlock.isCollected = true;

@@ -54,14 +54,15 @@ public class CameraTransition : MonoBehaviour
         yield break;
     }
 
-    public void JustRiseCamera()
+    public IEnumerator JustRiseCamera()
     {
         isTransitioning = true;
 
-        // Step the camera from the initial to the target position within this call
+        // Step the camera from the initial to the target position, one step a frame
         for (float t = 0; t < duration; t += Time.deltaTime)
         {
             pivot.position = Vector3.Lerp(initialPosition, targetPosition, t / duration);
+            yield return null;
         }
 
         pivot.position = targetPosition;  // Ensure it ends at the target position

@@ -99,11 +99,9 @@ public class CustomCharacterController : MonoBehaviour
     IEnumerator gameOver()
     {
         cameraOrbit.EnableOrbit(true);
+        MovementManager.Instance.OnAllCharactersDoneMoving -= showGameOver;
         MovementManager.Instance.OnAllCharactersDoneMoving += showGameOver;
-        while (true)
-        {
-            yield return null;
-        }
+        yield break;
     }
 
     private void showGameOver()
@@ -361,6 +359,7 @@ public class CustomCharacterController : MonoBehaviour
             if (AreBlocksOnSameXZ(current, endBlock))
             {
                 List<Block> path = new List<Block>();
+                cameFrom[endBlock] = cameFrom.ContainsKey(current) ? cameFrom[current] : startBlock;
                 Block traceBlock = endBlock;
 
                 while (traceBlock != startBlock)
@@ -430,7 +429,7 @@ public class CustomCharacterController : MonoBehaviour
 
             foreach (Vector3 waypoint in waypoints)
             {
-                yield return StartCoroutine(MoveToPositionCoroutine(currentButtonPos, waypoint));
+                yield return MoveToPositionCoroutine(currentButtonPos, waypoint);
                 currentButtonPos = waypoint;
 
                 if (scoreManager != null && !nextBlock.isCollected)
@@ -551,9 +550,9 @@ public class CustomCharacterController : MonoBehaviour
         {
             OnMovementComplete?.Invoke();
             fuelManager.LockFuelToMax();
+            isAutoMoving = false;
         }
 
-        isAutoMoving = false;
         anim.SetInteger("AnimationPar", 0);
     }
 
@@ -667,6 +666,7 @@ public class CustomCharacterController : MonoBehaviour
             if (AreBlocksOnSameXZ(current, endBlock))
             {
                 List<Block> path = new List<Block>();
+                cameFrom[endBlock] = cameFrom.ContainsKey(current) ? cameFrom[current] : startBlock;
                 Block traceBlock = endBlock;
 
                 while (traceBlock != startBlock)
@@ -771,7 +771,7 @@ public class CustomCharacterController : MonoBehaviour
 
             foreach (Vector3 waypoint in waypoints)
             {
-                yield return StartCoroutine(MoveToPositionCoroutine(currentButtonPos, waypoint));
+                yield return MoveToPositionCoroutine(currentButtonPos, waypoint);
                 currentButtonPos = waypoint;
 
                 if (scoreManager != null && !nextBlock.isCollected)

@@ -1,3 +1,4 @@
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -68,6 +69,14 @@ public class GameTests
     }
 
     [Fact]
+    public void ABlockStackedOnAJoinedBlockIsReachedThroughIt()
+    {
+        level.blocks["Z"].transform.position = new Vector3(1, 1, 0);
+        Click("Z");
+        Assert.Equal("Z", PlayerBlock);
+    }
+
+    [Fact]
     public void AClickWithinTheBlockWalksStraightToThePoint()
     {
         Vector3 start = level.player.transform.position;
@@ -103,6 +112,8 @@ public class GameTests
     {
         level.Click(level.At(level.Top("B2")));
         level.Click(level.At(level.Top("D")));
+        level.Wait(0.2f);
+        level.Click(level.At(level.Top("D")));
         level.Wait(1f);
         Assert.Equal("B2", PlayerBlock);
     }
@@ -113,7 +124,10 @@ public class GameTests
         int done = 0;
         MovementManager.Instance.OnAllCharactersDoneMoving += () => done++;
         Block from = level.ai.GetBlockUnderCharacter();
-        Click("B1");
+        level.Click(level.At(level.Top("B1")));
+        level.Wait(0.25f);
+        Assert.True(level.ai.isAutoMoving);
+        level.Wait(1f);
         Assert.Contains(level.ai.GetBlockUnderCharacter(), from.connectedBlocks);
         Assert.Equal(1, done);
 
@@ -121,6 +135,8 @@ public class GameTests
         Click("B2");
         Assert.Contains(level.ai.GetBlockUnderCharacter(), from.connectedBlocks);
         Assert.Equal(2, done);
+        System.Action handlers = (System.Action)typeof(MovementManager).GetField("OnAllCharactersDoneMoving", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(MovementManager.Instance);
+        Assert.Single(handlers.GetInvocationList(), handler => handler.Target == level.player);
     }
 
     [Fact]
@@ -231,6 +247,8 @@ public class GameTests
         float start = Pivot.position.y;
         level.Command("key W 30");
         level.Command("press rise");
+        Assert.InRange(Pivot.position.y, start, start + 0.1f);
+        level.Command("wait 2");
         Assert.Equal(start + level.cameraTransition.riseHeight, Pivot.position.y, 0.001f);
     }
 
@@ -249,8 +267,11 @@ public class GameTests
         level.Click(level.At(level.Top("B2")));
         level.Wait(0.05f);
         level.Command("press stop");
+        Vector3 stopped = level.player.transform.position, aiStopped = level.ai.transform.position;
         level.Wait(1f);
         Assert.InRange(level.player.transform.position.x, 0f, 0.52f);
+        Assert.Equal(stopped, level.player.transform.position);
+        Assert.Equal(aiStopped, level.ai.transform.position);
         Assert.False(level.player.isAutoMoving);
         Assert.False(level.player.isMovementLocked);
         Assert.False(level.ai.isAutoMoving);

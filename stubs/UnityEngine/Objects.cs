@@ -127,6 +127,7 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal IEnumerator routine;
+        internal readonly Stack<IEnumerator> callers = new Stack<IEnumerator>();
         internal MonoBehaviour owner;
         internal object waitingFor;
         internal float resumeAt;
