@@ -108,9 +108,9 @@ public class CustomCharacterController : MonoBehaviour
     {
         UpdateAI();
 
-        foreach (Block i in deathBlocks)
+        foreach (Block deathBlock in deathBlocks)
         {
-            if (currentBlock == i)
+            if (currentBlock == deathBlock)
             {
                 fuelManager.setFuel(0f);
             }
@@ -173,9 +173,9 @@ public class CustomCharacterController : MonoBehaviour
             else
             {
                 
-                float yCub = currentBlock.transform.position.y;
+                float currentBlockY = currentBlock.transform.position.y;
                 
-                if (targetBlock.transform.position.y > yCub)
+                if (targetBlock.transform.position.y > currentBlockY)
                 {
                     // If it's a different block, calculate and move to the target position
                     if (cameraOrbit != null)
@@ -232,8 +232,8 @@ public class CustomCharacterController : MonoBehaviour
                         {
                             StopCoroutine(movementCoroutine);
                         }
-                        Vector3 FinalFinalPos = UpdateFinalTargetPos2(yCub+1);
-                        movementCoroutine = StartCoroutine(MoveAlongPath2(path, FinalFinalPos, targetPosition));
+                        Vector3 finalTargetPos = UpdateFinalTargetPos2(currentBlockY+1);
+                        movementCoroutine = StartCoroutine(MoveAlongPath2(path, finalTargetPos, targetPosition));
                     }
                 }
             }
@@ -411,7 +411,7 @@ public class CustomCharacterController : MonoBehaviour
     {
         isAutoMoving = true;
 
-        Vector3 currentButtonPos = transform.position;
+        Vector3 currentPos = transform.position;
 
         for (int i = 0; i < path.Count; i++)
         {
@@ -429,8 +429,8 @@ public class CustomCharacterController : MonoBehaviour
 
             foreach (Vector3 waypoint in waypoints)
             {
-                yield return MoveToPositionCoroutine(currentButtonPos, waypoint);
-                currentButtonPos = waypoint;
+                yield return MoveToPositionCoroutine(currentPos, waypoint);
+                currentPos = waypoint;
 
                 if (scoreManager != null && !nextBlock.isCollected)
                 {
@@ -753,7 +753,7 @@ public class CustomCharacterController : MonoBehaviour
     {
         isAutoMoving = true;
 
-        Vector3 currentButtonPos = transform.position;
+        Vector3 currentPos = transform.position;
 
         for (int i = 0; i < path.Count; i++)
         {
@@ -771,8 +771,8 @@ public class CustomCharacterController : MonoBehaviour
 
             foreach (Vector3 waypoint in waypoints)
             {
-                yield return MoveToPositionCoroutine(currentButtonPos, waypoint);
-                currentButtonPos = waypoint;
+                yield return MoveToPositionCoroutine(currentPos, waypoint);
+                currentPos = waypoint;
 
                 if (scoreManager != null && !nextBlock.isCollected)
                 {
@@ -828,8 +828,8 @@ public class CustomCharacterController : MonoBehaviour
         InitializePersistentLineRenderer3();
         UpdatePersistentLine3(edgePosition);
 
-        float yCub = currentBlock.transform.position.y;
-        edgePosition = UpdateFinalTargetPos3(yCub + 1);
+        float currentBlockY = currentBlock.transform.position.y;
+        edgePosition = UpdateFinalTargetPos3(currentBlockY + 1);
 
         return edgePosition;
     }
