@@ -768,7 +768,7 @@ public class AICharacterController : MonoBehaviour
 
         return finalTargetPos;
     }
-    private IEnumerator MoveAlongPath2(List<Block> path, Vector3 finalTargetPosition, Vector3 finalFinalPos)
+    private IEnumerator MoveAlongPath2(List<Block> path, Vector3 finalTargetPosition, Vector3 clickedPosition)
     {
         isAutoMoving = true; // Автоматическое движение активировано
 
@@ -803,7 +803,7 @@ public class AICharacterController : MonoBehaviour
         }
 
         // Гарантийная установка финальной позиции
-        TeleportAlongAxisToBlockHeight3(finalFinalPos);
+        TeleportAlongAxisToBlockHeight3(clickedPosition);
 
         // Завершаем автоматическое движение
         isAutoMoving = false;

@@ -749,7 +749,7 @@ public class CustomCharacterController : MonoBehaviour
     }
 
 
-    IEnumerator MoveAlongPath2(List<Block> path, Vector3 finalTargetPosition, Vector3 finalFinalPos)
+    IEnumerator MoveAlongPath2(List<Block> path, Vector3 finalTargetPosition, Vector3 clickedPosition)
     {
         isAutoMoving = true;
 
@@ -787,7 +787,7 @@ public class CustomCharacterController : MonoBehaviour
             currentBlock = nextBlock; // Update the current block
         }
 
-        TeleportAlongAxisToBlockHeight3(finalFinalPos);
+        TeleportAlongAxisToBlockHeight3(clickedPosition);
         isAutoMoving = false;
         RemoveAllLineRenderers();
         cameraOrbit.EnableOrbit(true);
