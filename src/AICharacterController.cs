@@ -579,7 +579,6 @@ public class AICharacterController : MonoBehaviour
         }
 
         Bounds fromBounds = fromCollider.bounds;
-        Bounds toBounds = toCollider.bounds;
 
         // Определяем направление между блоками по XZ
         Vector3 direction = (toBlock.transform.position - fromBlock.transform.position);
@@ -724,8 +723,6 @@ public class AICharacterController : MonoBehaviour
             return Vector3.zero;
         }
 
-        Vector3 currentBlockPos = currentBlock.transform.position;
-
         if (persistentLineRenderer2 == null)
         {
             return Vector3.zero;
@@ -824,7 +821,6 @@ public class AICharacterController : MonoBehaviour
         }
 
         Bounds fromBounds = fromCollider.bounds;
-        Bounds toBounds = toCollider.bounds;
 
         // Определяем направление между блоками по XZ
         Vector3 direction = (toBlock.transform.position - fromBlock.transform.position);
@@ -866,8 +862,6 @@ public class AICharacterController : MonoBehaviour
         {
             return Vector3.zero;
         }
-
-        Vector3 currentBlockPos = currentBlock.transform.position;
 
         if (persistentLineRenderer3 == null)
         {
